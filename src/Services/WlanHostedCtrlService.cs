@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.NetworkInformation;
 
-using Atheros.Diagnostics;
 using Atheros.Net;
-using Wcct.SoftAP.Views.Properties;
-using AthInterop = Interop.AthNetAgentLib;
 
 namespace Wcct.SoftAP.Services
 {

@@ -1,5 +1,3 @@
-using Interop.AthNetAgentLib;
-
 namespace Wcct.SoftAP.Services
 {
     /// <summary>

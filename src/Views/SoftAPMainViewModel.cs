@@ -6,7 +6,6 @@ using Atheros.Net;
 using Atheros.Toolkit;
 using Atheros.Toolkit.Navigability;
 using Wcct.SoftAP.Services;
-using Wcct.SoftAP.Views.Properties;
 
 namespace Wcct.SoftAP.Views
 {
