@@ -346,8 +346,6 @@ namespace Atheros.Net
 
         public event EventHandler IsConnectedToInternetChanged;
 
-        public event EventHandler ConnectivityChanged;
-
         public bool IsConnectedToInternet
         {
             get { return SimulatedDevice.IsSharedTo(_adapterId); }

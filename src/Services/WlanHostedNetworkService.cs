@@ -407,7 +407,7 @@ namespace Wcct.SoftAP.Services
         {
             if (_conectivityObserver != null)
             {
-                _conectivityObserver.ConnectivityChanged -= OnConnectivityObserverIsConnectedToInternetChanged;
+                _conectivityObserver.IsConnectedToInternetChanged -= OnConnectivityObserverIsConnectedToInternetChanged;
                 _conectivityObserver.Dispose();
                 _conectivityObserver = null;
 
