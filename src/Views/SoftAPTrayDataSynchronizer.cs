@@ -55,13 +55,12 @@ namespace Wcct.SoftAP.Views
         }
 
         /// <summary>
-        /// Detaches first, so a close retried after a cancel re-subscribes nothing and this handler
-        /// runs at most once.
+        /// Detaches once the close goes on, so this handler adds its task at most once; a refused
+        /// close stays attached, so the close retried later is handled again.
         /// </summary>
         private void OnAppClosableClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             IAppClosable appClosable = (IAppClosable)sender;
-            appClosable.Closing -= OnAppClosableClosing;
             IWlanHostedNetworkService hostedNetworkService = ServiceLocator.GetInstance<IWlanHostedNetworkService>();
             switch (hostedNetworkService.State)
             {
@@ -70,12 +69,14 @@ namespace Wcct.SoftAP.Views
                 case WlanHostedNetworkServiceState.Starting:
                 case WlanHostedNetworkServiceState.Stopping:
                     e.Cancel = true;
-                    break;
+                    return;
                 // Stopped and Unavailable need no work, so closing proceeds at once.
                 case WlanHostedNetworkServiceState.Started:
                     appClosable.AddClosableTask(OnCloseApplication);
                     break;
             }
+
+            appClosable.Closing -= OnAppClosableClosing;
         }
 
         /// <summary>
