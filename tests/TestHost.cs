@@ -1,14 +1,15 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Threading;
-using System.Threading.Tasks;
 using Atheros.Net;
 using Atheros.Toolkit;
 using Atheros.Toolkit.Modularity;
 using Wcct.Infrastructure;
-using Wcct.SoftAP;
 using Wcct.SoftAP.Services;
 using Xunit;
 
@@ -18,13 +19,15 @@ namespace Wcct.SoftAP.Tests
 {
     /// <summary>
     /// Does the host's part for a test: a machine as it is at first with nothing saved, a
-    /// synchronization context, the host's close and tray services, and the module loaded.
+    /// synchronization context whose posts the test runs, the host's close and tray services, and
+    /// the module loaded (with no properties when no peer limit is given).
     /// </summary>
-    internal sealed class TestHost : IAppClosable, ITrayDataService, IModuleProperties
+    internal sealed class TestHost : SynchronizationContext, IAppClosable, ITrayDataService, IModuleProperties
     {
+        private readonly BlockingCollection<Action> _posts = new BlockingCollection<Action>();
         private readonly uint _maxNumberOfPeers;
 
-        public TestHost(uint maxNumberOfPeers = 4, Action<WlanHostedNetwork> configureSystem = null)
+        public TestHost(uint? maxNumberOfPeers = null, Action<WlanHostedNetwork> configureSystem = null)
         {
             SimulatedDevice.Reset();
             File.Delete(Path.Combine(AppContext.BaseDirectory, "Wcct.Settings.json"));
@@ -33,11 +36,11 @@ namespace Wcct.SoftAP.Tests
                 configureSystem(new WlanHostedNetwork());
             }
 
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            SetSynchronizationContext(this);
             ServiceKit.Register<IAppClosable>(this);
             ServiceKit.Register<ITrayDataService>(this);
-            _maxNumberOfPeers = maxNumberOfPeers;
-            new SoftAPModule().Initialize(this);
+            _maxNumberOfPeers = maxNumberOfPeers.GetValueOrDefault();
+            new SoftAPModule().Initialize(maxNumberOfPeers.HasValue ? this : null);
             Service = ServiceLocator.GetInstance<IWlanHostedNetworkService>();
         }
 
@@ -52,6 +55,11 @@ namespace Wcct.SoftAP.Tests
         public T GetProperty<T>(string name, T defaultValue)
         {
             return name == "MaxNumberOfPeers" ? (T)(object)_maxNumberOfPeers : defaultValue;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _posts.Add(() => d(state));
         }
 
         public void AddClosableTask(Action<Action> task)
@@ -80,23 +88,46 @@ namespace Wcct.SoftAP.Tests
         }
 
         /// <summary>
-        /// Calls a start or stop of the service and waits for its callback.
+        /// Runs the posted callbacks on the test's thread until the condition holds.
         /// </summary>
-        public static (bool Result, Exception Error) Run(Action<AsyncResultEventHandler> call)
+        public void RunUntil(Func<bool> condition)
         {
-            var done = new TaskCompletionSource<(bool, Exception)>();
-            call((sender, result, error) => done.TrySetResult((result, error)));
-            Assert.True(done.Task.Wait(5000), "no callback");
-            return done.Task.Result;
+            while (!condition())
+            {
+                Action post;
+                Assert.True(_posts.TryTake(out post, 5000), "nothing was posted");
+                post();
+            }
+        }
+
+        public void WaitWhileBusy()
+        {
+            RunUntil(() => Service.State != WlanHostedNetworkServiceState.Starting
+                && Service.State != WlanHostedNetworkServiceState.Stopping);
         }
 
         /// <summary>
-        /// Waits until the service leaves Starting or Stopping.
+        /// Calls a start or stop of the service and runs the posts until its callback.
         /// </summary>
-        public void WaitWhileBusy()
+        public (bool Result, Exception Error) Run(Action<AsyncResultEventHandler> call)
         {
-            SpinWait.SpinUntil(() => Service.State != WlanHostedNetworkServiceState.Starting
-                && Service.State != WlanHostedNetworkServiceState.Stopping, 5000);
+            (bool, Exception)? outcome = null;
+            call((sender, result, error) => outcome = (result, error));
+            RunUntil(() => outcome.HasValue);
+            return outcome.Value;
+        }
+
+        public void Start(string name = "Home_1", string password = "secret123")
+        {
+            Service.Name = name;
+            Service.Password = password;
+            var started = Run(Service.StartAsync);
+            Assert.True(started.Result, started.Error?.ToString());
+        }
+
+        public static NetworkInterface Adapter(string name)
+        {
+            return SimulatedDevice.Adapters.First(a => a.Name == name);
         }
     }
 }
