@@ -1,7 +1,5 @@
 // Stand-in for the COM connection-sharing agent (AthNetAgentLib): it shares one of the machine's
 // adapters (the public side) to another (the private side). The machine has one sharing pair.
-using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 using Atheros.Net;
 
@@ -37,7 +35,7 @@ namespace AthNetAgentLib
 
         public void Enable(string publicId, string privateId)
         {
-            if (!SimulatedDevice.Adapters.Any(a => string.Equals(a.Id, publicId, StringComparison.OrdinalIgnoreCase)))
+            if (SimulatedDevice.FindAdapter(publicId) == null)
             {
                 throw new COMException("The public adapter is not on this machine: " + publicId, E_NOT_FOUND);
             }

@@ -542,8 +542,20 @@ namespace Atheros.Net
         {
             lock (Sync)
             {
+                NetworkInterface shared = FindAdapter(SharingPublicId);
                 return string.Equals(SharingPrivateId, privateId, StringComparison.OrdinalIgnoreCase)
-                    && _adapters.Any(a => string.Equals(a.Id, SharingPublicId, StringComparison.OrdinalIgnoreCase) && a.GetIsActive());
+                    && shared != null && shared.GetIsActive();
+            }
+        }
+
+        /// <summary>
+        /// Finds the machine's adapter with the id, in any case; null when there is none.
+        /// </summary>
+        internal static NetworkInterface FindAdapter(string id)
+        {
+            lock (Sync)
+            {
+                return _adapters.FirstOrDefault(a => string.Equals(a.Id, id, StringComparison.OrdinalIgnoreCase));
             }
         }
 
