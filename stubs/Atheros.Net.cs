@@ -162,9 +162,18 @@ namespace Atheros.Net
             }
         }
 
+        /// <summary>
+        /// Gets the network's status; null while the network is unavailable, as there is none to query.
+        /// </summary>
         public WlanHostedNetworkStatus Status
         {
-            get { return new WlanHostedNetworkStatus(SimulatedDevice.State, SimulatedDevice.HostedNetworkAdapterId); }
+            get
+            {
+                WlanHostedNetworkState state = SimulatedDevice.State;
+                return state == WlanHostedNetworkState.Unavailable
+                    ? null
+                    : new WlanHostedNetworkStatus(state, SimulatedDevice.HostedNetworkAdapterId);
+            }
         }
 
         public WlanHostedNetworkPeerCollection Peers

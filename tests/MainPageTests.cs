@@ -109,6 +109,11 @@ namespace Wcct.SoftAP.Tests
             SimulatedDevice.RemoveAdapter(TestHost.Adapter("Ethernet"));
             Assert.Equal("Ethernet 2", page.SharingNetworkInterface.Name);
             Assert.Equal("Ethernet 2", host.Service.SharingNetworkInterface.Name);
+
+            SimulatedDevice.SetRadio(false);
+            SimulatedDevice.AddAdapter(new SimulatedNetworkInterface("{5A1B2C3D-0000-4000-8000-000000000007}", "Ethernet 3",
+                NetworkInterfaceType.Ethernet, OperationalStatus.Up, true, false));
+            Assert.Equal(2, page.NetworkInterfaces.Count);
         }
 
         [Fact]

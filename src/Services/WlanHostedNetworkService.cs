@@ -478,7 +478,7 @@ namespace Wcct.SoftAP.Services
             {
                 try
                 {
-                    this.TryStopIcs();
+                    this.TryStartIcs();
                 }
                 catch (Exception e)
                 {
@@ -543,7 +543,8 @@ namespace Wcct.SoftAP.Services
             }
 
             Guid adapterId = new Guid(ni.Id);
-            if (adapterId == _hostedNetwork.Status.IPDeviceId)
+            WlanHostedNetworkStatus status = _hostedNetwork.Status;
+            if (status != null && adapterId == status.IPDeviceId)
             {
                 return false;
             }

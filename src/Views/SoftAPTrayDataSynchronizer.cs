@@ -96,6 +96,7 @@ namespace Wcct.SoftAP.Views
         public void Unload()
         {
             ((System.Collections.Specialized.INotifyCollectionChanged)this.NetworkPeers).CollectionChanged -= OnObservableNetworkPeersCollectionChanged;
+            ServiceLocator.GetInstance<IAppClosable>().Closing -= OnAppClosableClosing;
         }
     }
 }
