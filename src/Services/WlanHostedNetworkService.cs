@@ -134,10 +134,10 @@ namespace Wcct.SoftAP.Services
 
         private void RaiseStateChanged()
         {
-            var tmp = StateChanged;
-            if (tmp != null)
+            var handler = StateChanged;
+            if (handler != null)
             {
-                tmp(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
             }
         }
         #endregion
@@ -147,10 +147,10 @@ namespace Wcct.SoftAP.Services
 
         private void RaiseConnectivityChanged()
         {
-            var tmp = ConnectivityChanged;
-            if (tmp != null)
+            var handler = ConnectivityChanged;
+            if (handler != null)
             {
-                tmp(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
             }
         }
         #endregion
