@@ -453,7 +453,7 @@ namespace Wcct.SoftAP.Services
                 return false;
            
             var sharingEnabled = IsIcsEnabled;
-            if (sharingEnabled == true || IsIcsEnabled == null)
+            if (sharingEnabled == true || sharingEnabled == null)
                 return false;
 
             _netSharingManager.Enable(this.SharingNetworkInterface.Id, this.FriendlyNetworkId);
@@ -466,7 +466,7 @@ namespace Wcct.SoftAP.Services
             try
             {
                 var sharingEnabled = IsIcsEnabled;
-                if (sharingEnabled == true || IsIcsEnabled == null)
+                if (sharingEnabled == true || sharingEnabled == null)
                     return;
             }
             catch (Exception e)
@@ -494,7 +494,7 @@ namespace Wcct.SoftAP.Services
         private bool TryStopIcs()
         {
             var sharingEnabled = this.IsIcsEnabled;
-            if (sharingEnabled == true && sharingEnabled != null)
+            if (sharingEnabled == true)
             {
                 _netSharingManager.ForceDisable();
                 Logging.Info("Successfully stop ICS on private adapter: {0}", this.FriendlyNetworkId);
