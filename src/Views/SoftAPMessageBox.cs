@@ -22,7 +22,7 @@ namespace Wcct.SoftAP.Views
             // InvalidCastException and COMException are both treated as sharing failures and shown
             // as a warning rather than an error, since the network itself may still have changed
             // state.
-            if(error is System.InvalidCastException)
+            if(error is InvalidCastException)
             {
                 errorInformation = "SoftAP/SoftAPUnableEnableICS";
                 image = MessageBoxImage.Warning;
@@ -48,7 +48,7 @@ namespace Wcct.SoftAP.Views
             string label = "SoftAP/SoftAPNavigationItemLabel";
             string errorInformation = null;
             MessageBoxImage image = MessageBoxImage.Error;
-            if (error is System.InvalidCastException) 
+            if (error is InvalidCastException) 
             {
                 errorInformation = "SoftAP/SoftAPUnableDisableICS";
                 image = MessageBoxImage.Warning;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using Wcct.Infrastructure;
 using Atheros.Toolkit;
 using Atheros.Net;
@@ -16,7 +18,7 @@ namespace Wcct.SoftAP.Views
 
         public SoftAPTrayDataSynchronizer()
         {
-            ((System.Collections.Specialized.INotifyCollectionChanged)this.NetworkPeers).CollectionChanged += OnObservableNetworkPeersCollectionChanged;
+            ((INotifyCollectionChanged)this.NetworkPeers).CollectionChanged += OnObservableNetworkPeersCollectionChanged;
             // Runs once at construction so peers already connected are reflected before any
             // collection change arrives.
             UpdateActivity();
@@ -25,7 +27,7 @@ namespace Wcct.SoftAP.Views
             appClosable.Closing += OnAppClosableClosing;
         }
 
-        private void OnObservableNetworkPeersCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void OnObservableNetworkPeersCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             UpdateActivity();
         }
@@ -58,7 +60,7 @@ namespace Wcct.SoftAP.Views
         /// Detaches once the close goes on, so this handler adds its task at most once; a refused
         /// close stays attached, so the close retried later is handled again.
         /// </summary>
-        private void OnAppClosableClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void OnAppClosableClosing(object sender, CancelEventArgs e)
         {
             IAppClosable appClosable = (IAppClosable)sender;
             IWlanHostedNetworkService hostedNetworkService = ServiceLocator.GetInstance<IWlanHostedNetworkService>();
@@ -87,7 +89,7 @@ namespace Wcct.SoftAP.Views
         {
             Logging.Info("SoftAPTrayDataSynchronizer -> OnCloseApplication");
             IWlanHostedNetworkService hostedNetworkService = ServiceLocator.GetInstance<IWlanHostedNetworkService>();
-            hostedNetworkService.StopAsync((object o, bool r, System.Exception e) =>
+            hostedNetworkService.StopAsync((object sender, bool result, Exception error) =>
                 {
                     completeAction.Invoke();
                 });
@@ -95,7 +97,7 @@ namespace Wcct.SoftAP.Views
 
         public void Unload()
         {
-            ((System.Collections.Specialized.INotifyCollectionChanged)this.NetworkPeers).CollectionChanged -= OnObservableNetworkPeersCollectionChanged;
+            ((INotifyCollectionChanged)this.NetworkPeers).CollectionChanged -= OnObservableNetworkPeersCollectionChanged;
             ServiceLocator.GetInstance<IAppClosable>().Closing -= OnAppClosableClosing;
         }
     }
