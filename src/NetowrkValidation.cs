@@ -24,43 +24,43 @@ namespace Wcct.SoftAP
         {
             // A new Random per call is seeded from the clock, so calls in quick succession can
             // give the same name.
-            var rd = new Random();
+            var random = new Random();
             // Next(0, 99) has an exclusive upper bound, giving "SoftAP0" to "SoftAP98".
-            return String.Format("{0}{1}", NAME_PREFIX, rd.Next(0, 99));
+            return String.Format("{0}{1}", NAME_PREFIX, random.Next(0, 99));
         }
 
 
         /// <summary>
         /// Validates the name of the network.
         /// </summary>
-        /// <param name="s">The network name.</param>
+        /// <param name="name">The network name.</param>
         /// <returns>
         /// True if network name is valid; otherwise, false.
         /// </returns>
-        public static bool ValidateNetworkName(string s)
+        public static bool ValidateNetworkName(string name)
         {
             // Accepts 1 to 31 characters of letters, digits, underscore and hyphen; null or empty
             // is rejected.
-            return (s != null &&
-                    s.Length > 0 &&
-                    s.Length < 32 &&
-                    Regex.IsMatch(s, NAME_PATTERN));
+            return (name != null &&
+                    name.Length > 0 &&
+                    name.Length < 32 &&
+                    Regex.IsMatch(name, NAME_PATTERN));
         }
 
         /// <summary>
         /// Validates the network password.
         /// </summary>
-        /// <param name="s">The network password.</param>
+        /// <param name="password">The network password.</param>
         /// <returns>
         /// True if network password valid; otherwise, false.
         /// </returns>
-        public static bool ValidateNetworkPassword(string s)
+        public static bool ValidateNetworkPassword(string password)
         {
             // Needs at least 8 characters from the allowed set; there is no upper length limit
             // here.
-            return (s != null &&
-                    s.Length > 7 &&
-                    Regex.IsMatch(s, PASSWORD_PATTERN));
+            return (password != null &&
+                    password.Length > 7 &&
+                    Regex.IsMatch(password, PASSWORD_PATTERN));
         }
     }
 }
